@@ -25,11 +25,11 @@ namespace hm_sec_cen_search_tool
         private const string COMMAND_IGNORESTATE = "--ignorestate";
 
         // Column count = 5
-        private const int COLID_SERIAL = 0;
-        private const int COLID_IP = 1;
+        internal const int COLID_SERIAL = 0;
+        internal const int COLID_IP = 1;
         private const int COLID_NAME = 2;
         private const int COLID_FIRMWARE = 3;
-        private const int COLID_MODE = 4;
+        internal const int COLID_MODE = 4;
 
         // Events
         public delegate void ButtonTransferDelegate(bool Enabled);
@@ -1040,7 +1040,7 @@ namespace hm_sec_cen_search_tool
 		//------------------------------------------------------------------------------
 		private void MainForm_Shown(object sender, EventArgs e)
 		{
-			this.Text = hm_sec_cen_search_tool.Properties.UIStrings.CaptionMainForm;
+			this.Text = String.Format(hm_sec_cen_search_tool.Properties.UIStrings.CaptionMainForm, DisplayNames.ProductName);
 			this.miFile.Text = hm_sec_cen_search_tool.Properties.UIStrings.MenuFile;
 			this.miRefreshDeviceList.Text = hm_sec_cen_search_tool.Properties.UIStrings.MenuFileRefreshDeviceList;
 			this.miUpdateDevice.Text = hm_sec_cen_search_tool.Properties.UIStrings.MenuFileUpdate;
