@@ -6,6 +6,6 @@ set -e
 cd "$(dirname "$0")"
 . ./setup.sh
 dotnet build src $build
-stubs/lab.sh devices
+"$lab" devices
 cd src/bin/Debug/net48
 ip netns exec hm-app mono hm_sec_cen_search_tool.exe "$@"

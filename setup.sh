@@ -8,9 +8,10 @@ if ! dpkg -s $packages >/dev/null 2>&1; then
 fi
 export DOTNET_CLI_TELEMETRY_OPTOUT=1 DOTNET_NOLOGO=1
 build="-nologo -v q -nodeReuse:false -p:UseSharedCompilation=false"
+lab=$PWD/stubs/lab.sh
 xvfb=
-trap 'stubs/lab.sh down; [ -z "$xvfb" ] || kill $xvfb' EXIT
-stubs/lab.sh up
+trap '"$lab" down; [ -z "$xvfb" ] || kill $xvfb' EXIT
+"$lab" up
 if [ -z "$DISPLAY" ]; then
 	display=91
 	while [ -e /tmp/.X$display-lock ]; do display=$((display + 1)); done
