@@ -10,10 +10,12 @@ namespace hm_sec_cen_search_tool.Tests
 	public class FormTests
 	{
 		[Fact]
-		public void StartShowsTheCaptions()
+		public void StartShowsTheCaptionsAndSearches()
 		{
+			using (new Device(Device.IP1, "SN1", "1.1.0"))
 			using (var host = new FormHost())
 			{
+				FormHost.WaitFor(() => host.Rows.Length == 1, 5);
 				Assert.Equal("HM-Sec-Cen - Search and Update", host.Ui(() => host.Form.Text));
 				string[] buttons = { "buttonSearch", "buttonUpdate", "buttonCloseWindow", "buttonTransfer", "buttonFirmwareupdate", "buttonGotoBootloader", "buttonEraseFlash" };
 				Assert.Equal(new[] { "Search", "Update", "Close", "Transfer", "Firmware update", "Goto bootloader", "Erase flash" }, host.Ui(() => buttons.Select(b => host.Field<Button>(b).Text).ToArray()));
