@@ -1,0 +1,72 @@
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Xunit;
+
+namespace hm_sec_cen_search_tool.Tests
+{
+	public class UpdateTests
+	{
+		private static byte[] Shipped(string name)
+		{
+			return File.ReadAllBytes(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, name));
+		}
+
+		private static void WaitForTheEnd(FormHost host, string status, int seconds)
+		{
+			FormHost.WaitFor(() => host.Ui(() => host.Field<Button>("buttonUpdate").Enabled), seconds);
+			Assert.Equal(status, host.Status);
+			Assert.True(host.Ui(() => host.Field<Button>("buttonSearch").Enabled && host.Field<Button>("buttonCloseWindow").Enabled));
+			Assert.Equal(0, host.Ui(() => host.Field<ToolStripProgressBar>("statusProgress").Value));
+		}
+
+		[Fact]
+		public void UpdateRunsToItsEnd()
+		{
+			using (var device = new Device(Device.IP1, "SN1", "1.1.0"))
+			using (var host = new FormHost())
+			{
+				host.WaitForMode("SN1", "Application");
+				host.Select("SN1");
+				device.Reset();
+				host.Click("buttonUpdate");
+				Assert.False(host.Ui(() => host.Field<Button>("buttonUpdate").Enabled));
+				WaitForTheEnd(host, "Update completed.", 60);
+				Assert.Equal(new[] { "Please reset the device to start the update process." }, host.TakeMessages());
+				Assert.Equal(Shipped("sound.bin"), device.Received("sound.bin"));
+				Assert.Equal(Shipped("firmware.bin"), device.Received("firmware.bin"));
+				FormHost.WaitFor(() => host.Rows.Length == 1 && host.Rows[0].EndsWith("|Application"), 5);
+			}
+		}
+
+		[Fact]
+		public void UpdateWithoutResetTimesOut()
+		{
+			using (var device = new Device(Device.IP1, "SN1", "1.1.0"))
+			using (var host = new FormHost())
+			{
+				host.WaitForMode("SN1", "Application");
+				host.Select("SN1");
+				host.Ui(() => { host.Field<ToolStripMenuItem>("miUpdateDevice").PerformClick(); return 0; });
+				WaitForTheEnd(host, "Device not in update mode.", 20);
+				Assert.Equal(new[] { "Please reset the device to start the update process.", "Device is not in update mode." }, host.TakeMessages());
+				Assert.Empty(Directory.GetFiles(device.Folder));
+			}
+		}
+
+		[Fact]
+		public void UpdateFromTheBootloaderSendsOnlyTheFirmware()
+		{
+			using (var device = new Device(Device.IP1, "SN1", "1.1.0", "bootloader"))
+			using (var host = new FormHost())
+			{
+				host.WaitForMode("SN1", "Bootloader");
+				host.Select("SN1");
+				host.Click("buttonUpdate");
+				WaitForTheEnd(host, "Update completed.", 60);
+				Assert.Equal(new[] { "firmware.bin" }, Directory.GetFiles(device.Folder).Select(Path.GetFileName));
+				Assert.Equal(Shipped("firmware.bin"), device.Received("firmware.bin"));
+			}
+		}
+	}
+}
