@@ -32,6 +32,7 @@ devices)
 	# Device 1's firmware sorts below the version in config.xml, device 2's is at it.
 	for n in 1 2; do
 		firmware=1.1.0; [ $n = 2 ] && firmware=1.2.0
+		rm -rf /tmp/hm-lab/device$n
 		ip netns exec hm-lab python3 "$here/device.py" --ip 10.77.0.1$n --serial SN0000000$n --firmware $firmware --dir /tmp/hm-lab/device$n &
 		echo $! >$run/device$n.pid
 	done
