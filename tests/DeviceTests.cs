@@ -10,8 +10,6 @@ namespace hm_sec_cen_search_tool.Tests
 {
 	public class DeviceTests
 	{
-		private static readonly string Shipped = Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory);
-
 		[Fact]
 		public void SearchListsEachDeviceOnceBySerial()
 		{
@@ -54,7 +52,7 @@ namespace hm_sec_cen_search_tool.Tests
 				host.Select("SN1");
 				host.Click("buttonTransfer");
 				Assert.Equal("Done.", host.Status);
-				Assert.Equal(File.ReadAllBytes(Path.Combine(Shipped, "sound.bin")), device.Received("sound.bin"));
+				Assert.Equal(Device.Shipped("sound.bin"), device.Received("sound.bin"));
 				Assert.False(File.Exists(Path.Combine(device.Folder, "firmware.bin")));
 			}
 		}
@@ -88,7 +86,7 @@ namespace hm_sec_cen_search_tool.Tests
 				host.Click("buttonFirmwareupdate");
 				Assert.Equal("Done.", host.Status);
 				Assert.Equal(3000, host.Ui(() => host.Field<ToolStripProgressBar>("statusProgress").Maximum));
-				Assert.Equal(File.ReadAllBytes(Path.Combine(Shipped, "firmware.bin")), device.Received("firmware.bin"));
+				Assert.Equal(Device.Shipped("firmware.bin"), device.Received("firmware.bin"));
 				host.WaitForMode("SN1", "Application");
 				Assert.Empty(host.TakeMessages());
 			}

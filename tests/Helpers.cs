@@ -154,6 +154,12 @@ namespace hm_sec_cen_search_tool.Tests
 			Process.Start("kill", "-USR1 " + this.process.Id).WaitForExit();
 		}
 
+		// A file as the program ships it, next to the exe.
+		public static byte[] Shipped(string name)
+		{
+			return File.ReadAllBytes(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, name));
+		}
+
 		public byte[] Received(string name)
 		{
 			return File.ReadAllBytes(Path.Combine(this.Folder, name));

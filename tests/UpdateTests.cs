@@ -7,11 +7,6 @@ namespace hm_sec_cen_search_tool.Tests
 {
 	public class UpdateTests
 	{
-		private static byte[] Shipped(string name)
-		{
-			return File.ReadAllBytes(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, name));
-		}
-
 		private static void WaitForTheEnd(FormHost host, string status, int seconds)
 		{
 			FormHost.WaitFor(() => host.Ui(() => host.Field<Button>("buttonUpdate").Enabled), seconds);
@@ -33,8 +28,8 @@ namespace hm_sec_cen_search_tool.Tests
 				Assert.False(host.Ui(() => host.Field<Button>("buttonUpdate").Enabled));
 				WaitForTheEnd(host, "Update completed.", 60);
 				Assert.Equal(new[] { "Please reset the device to start the update process." }, host.TakeMessages());
-				Assert.Equal(Shipped("sound.bin"), device.Received("sound.bin"));
-				Assert.Equal(Shipped("firmware.bin"), device.Received("firmware.bin"));
+				Assert.Equal(Device.Shipped("sound.bin"), device.Received("sound.bin"));
+				Assert.Equal(Device.Shipped("firmware.bin"), device.Received("firmware.bin"));
 				FormHost.WaitFor(() => host.Rows.Length == 1 && host.Rows[0].EndsWith("|Application"), 5);
 			}
 		}
@@ -65,7 +60,7 @@ namespace hm_sec_cen_search_tool.Tests
 				host.Click("buttonUpdate");
 				WaitForTheEnd(host, "Update completed.", 60);
 				Assert.Equal(new[] { "firmware.bin" }, Directory.GetFiles(device.Folder).Select(Path.GetFileName));
-				Assert.Equal(Shipped("firmware.bin"), device.Received("firmware.bin"));
+				Assert.Equal(Device.Shipped("firmware.bin"), device.Received("firmware.bin"));
 			}
 		}
 	}

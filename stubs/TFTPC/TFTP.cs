@@ -81,7 +81,7 @@ namespace TFTPC
 					}
 				}
 			}
-			catch (Exception exception) when (exception is IOException || exception is SocketException || exception is FormatException)
+			catch (Exception exception) when (exception is IOException || exception is SocketException)
 			{
 				OnTransferError?.Invoke(0, exception.Message);
 				return false;
