@@ -128,7 +128,7 @@ namespace hm_sec_cen_search_tool
 				case WARNING.CANNOTCONNECT: ShowWarning(Warning, hm_sec_cen_search_tool.Properties.UIStrings.WarningCannotConnectToDevice); break;
 				case WARNING.UPDATECANCELED: ShowWarning(Warning, hm_sec_cen_search_tool.Properties.UIStrings.WarningUpdateCanceled); break;
 				case WARNING.CANNOTREADCONFIG:
-					ShowWarning(Warning, "WARNING.CANNOTREADCONFIG"); break;
+					ShowWarning(Warning, hm_sec_cen_search_tool.Properties.UIStrings.WarningCannotReadConfigFile); break;
 				case WARNING.CANNOTREADFILE:
 					ShowWarning(Warning, "WARNING.CANNOTREADFILE"); break;
 				case WARNING.TRYINTERRUPTPOWER: ShowWarning(Warning, hm_sec_cen_search_tool.Properties.UIStrings.WarningTryInterruptPower); break;

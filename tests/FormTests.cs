@@ -82,7 +82,7 @@ namespace hm_sec_cen_search_tool.Tests
 			using (var host = WithConfig(null))
 			{
 				Assert.Empty(Entries(host));
-				Assert.Single(host.TakeMessages());
+				Assert.Equal(new[] { "Cannot read configuration file." }, host.TakeMessages());
 				Assert.False(host.Ui(() => host.Field<Button>("buttonTransfer").Enabled));
 			}
 		}
