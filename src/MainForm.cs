@@ -306,11 +306,12 @@ namespace hm_sec_cen_search_tool
 		}
 		
 		//------------------------------------------------------------------------------
-		private void DoTFTPTransfer(string IP)
+		private bool DoTFTPTransfer(string IP)
 		{
 			IPAddress ipAddress;
 			if (IPAddress.TryParse(IP, out ipAddress))
 			{
+				bool transferred = true;
 				this.statusProgress.Value = 0;
 
 				Transfer.Options ScanOpt = new Transfer.Options();
@@ -345,20 +346,25 @@ namespace hm_sec_cen_search_tool
 						if (!TFTPC.Put(ScanOpt))
 						{
 							this.BeginInvoke((MethodInvoker)delegate () {
-								this.StatusLabel.Text = hm_sec_cen_search_tool.Properties.UIStrings.StatusCannotConnect;
+								this.StatusLabel.Text = string.Format(hm_sec_cen_search_tool.Properties.UIStrings.StatusCannotConnect, IP);
 								this.StatusLabel.Owner.Update();
 							});
-							// The first failed Put stops the remaining uploads.
+							// The first failed Put stops the remaining uploads, and Done is not shown.
+							transferred = false;
 							break;
 						}
 					}
 				}
-				this.BeginInvoke((MethodInvoker)delegate () {
-					this.StatusLabel.Text = hm_sec_cen_search_tool.Properties.UIStrings.StatusDone;
-					this.StatusLabel.Owner.Update();
-				});
+				if (transferred)
+				{
+					this.BeginInvoke((MethodInvoker)delegate () {
+						this.StatusLabel.Text = hm_sec_cen_search_tool.Properties.UIStrings.StatusDone;
+						this.StatusLabel.Owner.Update();
+					});
+				}
 				// This undoes the disable done by TFTP_OnConnect.
 				this.buttonTransfer.Enabled = true;
+				return transferred;
 			}
 			else
 			{
@@ -366,6 +372,7 @@ namespace hm_sec_cen_search_tool
 					this.StatusLabel.Text = hm_sec_cen_search_tool.Properties.UIStrings.StatusInvalidIPAddress;
 					this.StatusLabel.Owner.Update();
 				});
+				return false;
 			}
 		}
 		
@@ -424,15 +431,16 @@ namespace hm_sec_cen_search_tool
 		}
 		
 		//------------------------------------------------------------------------------
-		private void DoFirmwareTransfer(string IP)
+		private bool DoFirmwareTransfer(string IP)
 		{
 			IPAddress ipAddress;
 			if (IPAddress.TryParse(IP, out ipAddress))
 			{
+				bool transferred = true;
 				// Do firmware update
 				this.statusProgress.Value = 0;
 				// All bootloader entries go to the same address, in config file order. The first
-				// startUpdate failure stops the rest.
+				// startUpdate failure stops the rest, and Done is not shown.
 				UPDATE.setIP(IP);
 				foreach (var file in this.configData)
 				{
@@ -456,17 +464,26 @@ namespace hm_sec_cen_search_tool
 						UPDATE.setFilename(file.filename);
 						if (!UPDATE.startUpdate())
 						{
+							this.BeginInvoke((MethodInvoker)delegate () {
+								this.StatusLabel.Text = string.Format(hm_sec_cen_search_tool.Properties.UIStrings.StatusCannotConnect, IP);
+								this.StatusLabel.Owner.Update();
+							});
 							ShowWarning(WARNING.CANNOTCONNECT);
+							transferred = false;
 							break;
 						}
 					}
 				}
-				this.BeginInvoke((MethodInvoker)delegate () {
-					this.StatusLabel.Text = hm_sec_cen_search_tool.Properties.UIStrings.StatusDone;
-					this.StatusLabel.Owner.Update();
-				});
+				if (transferred)
+				{
+					this.BeginInvoke((MethodInvoker)delegate () {
+						this.StatusLabel.Text = hm_sec_cen_search_tool.Properties.UIStrings.StatusDone;
+						this.StatusLabel.Owner.Update();
+					});
+				}
 				this.buttonFirmwareupdate.Enabled = true;
 				this.statusProgress.Value = 0;
+				return transferred;
 			}
 			else
 			{
@@ -474,6 +491,7 @@ namespace hm_sec_cen_search_tool
 					this.StatusLabel.Text = hm_sec_cen_search_tool.Properties.UIStrings.StatusInvalidIPAddress;
 					this.StatusLabel.Owner.Update();
 				});
+				return false;
 			}
 		}
 
@@ -1193,7 +1211,12 @@ namespace hm_sec_cen_search_tool
 				case UPDATESTATE.DEVICEREADYFORFILESUPDATE:
 					if (IsTFTPTransferNeccessary())
 					{
-						DoTFTPTransfer(updateDeviceIP);
+						if (!DoTFTPTransfer(updateDeviceIP))
+						{
+							// A failed upload ends the run; its status stays.
+							updateState = UPDATESTATE.CANCELED;
+							break;
+						}
 					}
 
 					if (IsFirmwareTransferNecessary())
@@ -1287,12 +1310,17 @@ namespace hm_sec_cen_search_tool
 					}
 					break;
 
-				// DoFirmwareTransfer runs inside this tick. The device then gets 30 s to report
-				// application mode.
+				// DoFirmwareTransfer runs inside this tick. If it succeeds, the device then gets 30 s
+				// to report application mode.
 				case UPDATESTATE.ERASEDFLASH:
 					if (IsDeviceInState(updateDeviceSerial, DEVICEMODE.BOOTLOADER))
 					{
-						DoFirmwareTransfer(updateDeviceIP);
+						if (!DoFirmwareTransfer(updateDeviceIP))
+						{
+							// A failed upload ends the run; its status stays.
+							updateState = UPDATESTATE.CANCELED;
+							break;
+						}
 						
 						this.BeginInvoke((MethodInvoker)delegate () {
 							this.StatusLabel.Text = hm_sec_cen_search_tool.Properties.UIStrings.StatusDeviceBeingRebooted;

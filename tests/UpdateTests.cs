@@ -1,5 +1,9 @@
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -31,6 +35,42 @@ namespace hm_sec_cen_search_tool.Tests
 				Assert.Equal(Device.Shipped("sound.bin"), device.Received("sound.bin"));
 				Assert.Equal(Device.Shipped("firmware.bin"), device.Received("firmware.bin"));
 				FormHost.WaitFor(() => host.Rows.Length == 1 && host.Rows[0].EndsWith("|Application"), 5);
+			}
+		}
+
+		// A device on 127.0.0.1 that the test speaks for; it answers no search.
+		private static void Reply(UdpClient device, string mode)
+		{
+			byte[] data = Encoding.ASCII.GetBytes("Serial:SNF\nFirmware:1.1.0\nMode:" + mode + "\n");
+			device.Send(data, data.Length, "127.0.0.1", 55555);
+		}
+
+		[Fact]
+		public void UpdateStopsWhenAFileCannotBeSent()
+		{
+			// Nothing takes TFTP or the firmware on 127.0.0.1.
+			using (var host = new FormHost())
+			using (var device = new UdpClient())
+			{
+				Reply(device, "Update");
+				FormHost.WaitFor(() => host.Rows.Length == 1, 5);
+				host.Select("SNF");
+				host.Click("buttonUpdate");
+				WaitForTheEnd(host, "Cannot connect to device 127.0.0.1.", 15);
+				Assert.Equal(new[] { "Please reset the device to start the update process." }, host.TakeMessages());
+
+				// From the bootloader: erased, then back in the bootloader, where the firmware finds no receiver.
+				Thread.Sleep(500);
+				Reply(device, "Bootloader");
+				FormHost.WaitFor(() => host.Rows.Length == 1, 5);
+				host.Select("SNF");
+				host.Click("buttonUpdate");
+				for (var watch = Stopwatch.StartNew(); !host.Ui(() => host.Field<Button>("buttonUpdate").Enabled) && watch.Elapsed.TotalSeconds < 15; Thread.Sleep(200))
+				{
+					Reply(device, watch.Elapsed.TotalSeconds > 1 && watch.Elapsed.TotalSeconds < 3.5 ? "100% erased" : "Bootloader");
+				}
+				WaitForTheEnd(host, "Cannot connect to device 127.0.0.1.", 1);
+				Assert.Equal("Cannot connect to device.", host.TakeMessages().Last());
 			}
 		}
 
