@@ -1262,11 +1262,14 @@ namespace hm_sec_cen_search_tool
 					break;
 					
 				case UPDATESTATE.ERASINGFLASH:
-					// While the device reports Erasing, the window is counted down but not
+					// While the device reports Erasing, the window is counted down to zero but not
 					// checked, so the wait lasts as long as Erasing keeps being reported.
 					if (IsDeviceInState(updateDeviceSerial, DEVICEMODE.ERASING))
 					{
-						DecreaseUpdateStateTimeout();
+						if (!IsUpdateStateTimeout())
+						{
+							DecreaseUpdateStateTimeout();
+						}
 					}
 					else if (IsDeviceInState(updateDeviceSerial, DEVICEMODE.ERASED))
 					{

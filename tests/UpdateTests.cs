@@ -1,3 +1,4 @@
+using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -71,6 +72,26 @@ namespace hm_sec_cen_search_tool.Tests
 				}
 				WaitForTheEnd(host, "Cannot connect to device 127.0.0.1.", 1);
 				Assert.Equal("Cannot connect to device.", host.TakeMessages().Last());
+			}
+		}
+
+		[Fact]
+		public void AnEraseLongerThanItsWindowIsWaitedFor()
+		{
+			using (var host = new FormHost())
+			using (var device = new UdpClient())
+			{
+				Reply(device, "Bootloader");
+				FormHost.WaitFor(() => host.Rows.Length == 1, 5);
+				host.Select("SNF");
+				host.Click("buttonUpdate");
+				for (var watch = Stopwatch.StartNew(); watch.Elapsed.TotalSeconds < 45; Thread.Sleep(200))
+				{
+					Reply(device, watch.Elapsed.TotalSeconds < 1 ? "Bootloader" : "40% erased");
+				}
+				Assert.Equal(TimeSpan.Zero, host.Ui(() => host.Field<TimeSpan>("updateStateTimeout")));
+				Assert.Equal(40, host.Ui(() => host.Field<ToolStripProgressBar>("statusProgress").Value));
+				Assert.False(host.Ui(() => host.Field<Button>("buttonUpdate").Enabled));
 			}
 		}
 
