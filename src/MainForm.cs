@@ -285,18 +285,16 @@ namespace hm_sec_cen_search_tool
 
 			try
 			{
-				IPHostEntry hostEntry = Dns.GetHostEntry(MULTICAST_IP);
-				IPAddress[] addresses = hostEntry.AddressList;
-				IPEndPoint endPoint = new IPEndPoint(addresses[0], MULTICAST_PORT_TX);
+				IPEndPoint endPoint = new IPEndPoint(IPAddress.Parse(MULTICAST_IP), MULTICAST_PORT_TX);
 
-				Socket clientSoc = new Socket(endPoint.Address.AddressFamily, SocketType.Dgram, ProtocolType.Udp);
+				using (Socket clientSoc = new Socket(endPoint.Address.AddressFamily, SocketType.Dgram, ProtocolType.Udp))
+				{
+					// A single datagram is sent with no retry. A lost reply means the unit is missing
+					// until the next search.
+					Byte[] byData = System.Text.Encoding.ASCII.GetBytes("Search HM-Sec-Cen");
 
-				// A single datagram is sent with no retry. A lost reply means the unit is missing
-				// until the next search.
-				Byte[] byData = System.Text.Encoding.ASCII.GetBytes("Search HM-Sec-Cen");
-
-				clientSoc.SendTo(byData, endPoint);
-				clientSoc.Close();
+					clientSoc.SendTo(byData, endPoint);
+				}
 			}
 			catch (Exception exception)
 			{
@@ -382,16 +380,14 @@ namespace hm_sec_cen_search_tool
 			IPAddress ipAddress;
 			if (IPAddress.TryParse(IP, out ipAddress))
 			{
-				IPHostEntry hostEntry = Dns.GetHostEntry(IP);
-				IPAddress[] addresses = hostEntry.AddressList;
-				IPEndPoint endPoint = new IPEndPoint(addresses[0], MULTICAST_PORT_TX);
+				IPEndPoint endPoint = new IPEndPoint(ipAddress, MULTICAST_PORT_TX);
 
-				Socket clientSoc = new Socket(endPoint.Address.AddressFamily, SocketType.Dgram, ProtocolType.Udp);
+				using (Socket clientSoc = new Socket(endPoint.Address.AddressFamily, SocketType.Dgram, ProtocolType.Udp))
+				{
+					Byte[] byData = System.Text.Encoding.ASCII.GetBytes("Update HM-Sec-Cen");
 
-				Byte[] byData = System.Text.Encoding.ASCII.GetBytes("Update HM-Sec-Cen");
-
-				clientSoc.SendTo(byData, endPoint);
-				clientSoc.Close();
+					clientSoc.SendTo(byData, endPoint);
+				}
 			}
 			else
 			{
@@ -407,15 +403,14 @@ namespace hm_sec_cen_search_tool
 			IPAddress ipAddress;
 			if (IPAddress.TryParse(IP, out ipAddress))
 			{
-				IPHostEntry hostEntry = Dns.GetHostEntry(IP);
-				IPAddress[] addresses = hostEntry.AddressList;
-				IPEndPoint endPoint = new IPEndPoint(addresses[0], MULTICAST_PORT_TX);
+				IPEndPoint endPoint = new IPEndPoint(ipAddress, MULTICAST_PORT_TX);
 
-				Socket clientSoc = new Socket(endPoint.Address.AddressFamily, SocketType.Dgram, ProtocolType.Udp);
-				// The two trailing NUL characters are part of the payload, so 18 bytes are sent.
-				Byte[] byData = System.Text.Encoding.ASCII.GetBytes("Erase HM-Sec-Cen\0\0");
-				clientSoc.SendTo(byData, endPoint);
-				clientSoc.Close();
+				using (Socket clientSoc = new Socket(endPoint.Address.AddressFamily, SocketType.Dgram, ProtocolType.Udp))
+				{
+					// The two trailing NUL characters are part of the payload, so 18 bytes are sent.
+					Byte[] byData = System.Text.Encoding.ASCII.GetBytes("Erase HM-Sec-Cen\0\0");
+					clientSoc.SendTo(byData, endPoint);
+				}
 
 				this.BeginInvoke((MethodInvoker)delegate () {
 					this.StatusLabel.Text = hm_sec_cen_search_tool.Properties.UIStrings.StatusWaitingForDevice;
@@ -764,7 +759,16 @@ namespace hm_sec_cen_search_tool
 				string ip = ((IPEndPoint)ep).Address.ToString();
 				// The reverse lookup runs on the receive callback thread. The next receive is not
 				// started until it returns.
-				string hostname = Dns.GetHostEntry(ip).HostName;
+				string hostname;
+				try
+				{
+					hostname = Dns.GetHostEntry(ip).HostName;
+				}
+				catch (SocketException)
+				{
+					// An address without a reverse entry is listed under the address itself.
+					hostname = ip;
+				}
 				if ((ip != null) && (serial != null))
 				{
 					// Only replies that carried a Serial line reach the list. NewData runs on the

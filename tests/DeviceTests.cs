@@ -43,6 +43,29 @@ namespace hm_sec_cen_search_tool.Tests
 		}
 
 		[Fact]
+		public void ADeviceWithoutANameIsListedAndReached()
+		{
+			// 127.0.0.2 has no entry in the lab's hosts file, so its reverse look-up fails.
+			using (var host = new FormHost())
+			using (var sender = new UdpClient(new System.Net.IPEndPoint(System.Net.IPAddress.Parse("127.0.0.2"), 0)))
+			using (var named = new UdpClient())
+			{
+				byte[] data = Encoding.ASCII.GetBytes("Serial:SNX\nFirmware:1.2.0\nMode:Bootloader\n");
+				sender.Send(data, data.Length, "127.0.0.1", 55555);
+				FormHost.WaitFor(() => host.Rows.Length == 1, 5);
+				data = Encoding.ASCII.GetBytes("Serial:SNY\nFirmware:1.2.0\nMode:Application\n");
+				named.Send(data, data.Length, "127.0.0.1", 55555);
+				FormHost.WaitFor(() => host.Rows.Length == 2, 5);
+				Assert.Equal("SNX|127.0.0.2|127.0.0.2|No update file available|Bootloader", host.Rows[0]);
+				host.Select("SNX");
+				host.Click("buttonGotoBootloader");
+				host.Click("buttonEraseFlash");
+				Assert.Equal("Waiting for device,", host.Status);
+				Assert.Empty(host.TakeMessages());
+			}
+		}
+
+		[Fact]
 		public void TransferPutsTheFilesOnTheDevice()
 		{
 			using (var device = new Device(Device.IP1, "SN1", "1.1.0"))
