@@ -519,7 +519,8 @@ namespace hm_sec_cen_search_tool
 		//------------------------------------------------------------------------------
 		private void DoUpdate(string DeviceSerial)
 		{
-			// These stay disabled until the timer reaches a terminal state.
+			// These stay disabled until the timer reaches a terminal state or the device is not
+			// found.
 			this.buttonSearch.Enabled = false;
 			this.buttonUpdate.Enabled = false;
 			this.buttonCloseWindow.Enabled = false;
@@ -531,6 +532,9 @@ namespace hm_sec_cen_search_tool
 				updateDeviceSerial = "";
 				updateDeviceIP = "";
 				this.UpdateTimer.Enabled = false;
+				this.buttonSearch.Enabled = true;
+				this.buttonUpdate.Enabled = true;
+				this.buttonCloseWindow.Enabled = true;
 				return;
 			}
 
@@ -837,10 +841,13 @@ namespace hm_sec_cen_search_tool
 			// Decide for artificial 'update firmware available'
 			if ((configData.Count > 0) && (firmware != null))
 			{
-				// Versions are compared as text, not as numbers. Equal or later text counts as up
-				// to date. Without a bootloader entry the target is "", so every version counts as
-				// up to date.
-				if (firmware.CompareTo(this.AvailableFirmwareVersion()) >= 0)
+				// Versions of dotted numbers are compared part by part as numbers, any other as
+				// text. Equal or later counts as up to date. Without a bootloader entry the target
+				// is "", so every version counts as up to date.
+				Version deviceVersion, availableVersion;
+				if ((Version.TryParse(firmware, out deviceVersion) && Version.TryParse(this.AvailableFirmwareVersion(), out availableVersion))
+					? (deviceVersion >= availableVersion)
+					: (firmware.CompareTo(this.AvailableFirmwareVersion()) >= 0))
 				{
 					device.SubItems[COLID_FIRMWARE].Text = String.Format(hm_sec_cen_search_tool.Properties.UIStrings.NoUpdateNecessary, firmware);
 				}
