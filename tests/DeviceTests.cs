@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
@@ -47,7 +48,7 @@ namespace hm_sec_cen_search_tool.Tests
 		{
 			// 127.0.0.2 has no entry in the lab's hosts file, so its reverse look-up fails.
 			using (var host = new FormHost())
-			using (var sender = new UdpClient(new System.Net.IPEndPoint(System.Net.IPAddress.Parse("127.0.0.2"), 0)))
+			using (var sender = new UdpClient(new IPEndPoint(IPAddress.Parse("127.0.0.2"), 0)))
 			using (var named = new UdpClient())
 			{
 				byte[] data = Encoding.ASCII.GetBytes("Serial:SNX\nFirmware:1.2.0\nMode:Bootloader\n");

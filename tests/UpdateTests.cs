@@ -46,6 +46,15 @@ namespace hm_sec_cen_search_tool.Tests
 			device.Send(data, data.Length, "127.0.0.1", 55555);
 		}
 
+		// The device reports that mode and is listed; its update is started.
+		private static void StartUpdate(FormHost host, UdpClient device, string mode)
+		{
+			Reply(device, mode);
+			FormHost.WaitFor(() => host.Rows.Length == 1, 5);
+			host.Select("SNF");
+			host.Click("buttonUpdate");
+		}
+
 		[Fact]
 		public void UpdateStopsWhenAFileCannotBeSent()
 		{
@@ -53,19 +62,13 @@ namespace hm_sec_cen_search_tool.Tests
 			using (var host = new FormHost())
 			using (var device = new UdpClient())
 			{
-				Reply(device, "Update");
-				FormHost.WaitFor(() => host.Rows.Length == 1, 5);
-				host.Select("SNF");
-				host.Click("buttonUpdate");
+				StartUpdate(host, device, "Update");
 				WaitForTheEnd(host, "Cannot connect to device 127.0.0.1.", 15);
 				Assert.Equal(new[] { "Please reset the device to start the update process." }, host.TakeMessages());
 
 				// From the bootloader: erased, then back in the bootloader, where the firmware finds no receiver.
 				Thread.Sleep(500);
-				Reply(device, "Bootloader");
-				FormHost.WaitFor(() => host.Rows.Length == 1, 5);
-				host.Select("SNF");
-				host.Click("buttonUpdate");
+				StartUpdate(host, device, "Bootloader");
 				for (var watch = Stopwatch.StartNew(); !host.Ui(() => host.Field<Button>("buttonUpdate").Enabled) && watch.Elapsed.TotalSeconds < 15; Thread.Sleep(200))
 				{
 					Reply(device, watch.Elapsed.TotalSeconds > 1 && watch.Elapsed.TotalSeconds < 3.5 ? "100% erased" : "Bootloader");
@@ -81,10 +84,7 @@ namespace hm_sec_cen_search_tool.Tests
 			using (var host = new FormHost())
 			using (var device = new UdpClient())
 			{
-				Reply(device, "Bootloader");
-				FormHost.WaitFor(() => host.Rows.Length == 1, 5);
-				host.Select("SNF");
-				host.Click("buttonUpdate");
+				StartUpdate(host, device, "Bootloader");
 				for (var watch = Stopwatch.StartNew(); watch.Elapsed.TotalSeconds < 45; Thread.Sleep(200))
 				{
 					Reply(device, watch.Elapsed.TotalSeconds < 1 ? "Bootloader" : "40% erased");
