@@ -71,7 +71,7 @@ namespace hm_sec_cen_search_tool
 
         private bool isInteractiveSearchInProgress = false;
         private string selectedSerial = "";
-        private MainForm.UPDATESTATE updateState = MainForm.UPDATESTATE.START;
+        private UPDATESTATE updateState = UPDATESTATE.START;
         private string updateDeviceSerial = "";
         private string updateDeviceIP = "";
         private TimeSpan updateStateTimeout = TimeSpan.FromSeconds(10);
@@ -88,8 +88,7 @@ namespace hm_sec_cen_search_tool
 			InitializeComponent();
 			
 			this.serverSocket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-			IPEndPoint ipep = new IPEndPoint(IPAddress.Any, 0);
-			EndPoint ep = (EndPoint)ipep;
+			EndPoint ep = new IPEndPoint(IPAddress.Any, 0);
 			this.serverSocket.Bind(new IPEndPoint(IPAddress.Any, MULTICAST_PORT_RX));
 			// Listening starts in the constructor, before the first search is sent in
 			// MainForm_Shown, so replies to that search are not missed. ep is only a placeholder;
@@ -596,8 +595,7 @@ namespace hm_sec_cen_search_tool
 			string ip = null;
 			string mode = null;
 
-			int ItemCount = listViewDevices.SelectedItems.Count;
-			if (ItemCount == 1)
+			if (listViewDevices.SelectedItems.Count == 1)
 			{
 				// Get Index
 				foreach (ListViewItem item in listViewDevices.SelectedItems)
@@ -628,8 +626,7 @@ namespace hm_sec_cen_search_tool
 		{
 			string ip = null;
 
-			int SelCount = listViewDevices.SelectedItems.Count;
-			if (SelCount == 1)
+			if (listViewDevices.SelectedItems.Count == 1)
 			{
 				// Get Index
 				foreach (ListViewItem item in listViewDevices.SelectedItems)
@@ -652,8 +649,7 @@ namespace hm_sec_cen_search_tool
 			string ip = null;
 			string mode = null;
 
-			int ItemCount = listViewDevices.SelectedItems.Count;
-			if (ItemCount == 1)
+			if (listViewDevices.SelectedItems.Count == 1)
 			{
 				// Get Index
 				foreach (ListViewItem item in listViewDevices.SelectedItems)
@@ -685,8 +681,7 @@ namespace hm_sec_cen_search_tool
 			string ip = null;
 			string mode = null;
 
-			int ItemCount = listViewDevices.SelectedItems.Count;
-			if (ItemCount == 1)
+			if (listViewDevices.SelectedItems.Count == 1)
 			{
 				// Get Index
 				foreach (ListViewItem item in listViewDevices.SelectedItems)
@@ -715,8 +710,7 @@ namespace hm_sec_cen_search_tool
 		//------------------------------------------------------------------------------
 		private void udp_callback(IAsyncResult target)
 		{
-			IPEndPoint ipep = new IPEndPoint(IPAddress.Any, 0);
-			EndPoint ep = (EndPoint)ipep;
+			EndPoint ep = new IPEndPoint(IPAddress.Any, 0);
 			int iRx = this.serverSocket.EndReceiveFrom(target, ref ep);
 			// Replies shorter than 30 bytes are ignored. The tool's own commands are 17 to 18
 			// bytes, so they never pass this check even if they arrive on this port.
@@ -796,7 +790,7 @@ namespace hm_sec_cen_search_tool
 				}
 			}
 			// An empty string is returned when no bootloader entry exists.
-			return (new StringBuilder("")).ToString();
+			return "";
 		}
 		
 		//------------------------------------------------------------------------------
