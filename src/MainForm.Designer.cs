@@ -1,12 +1,5 @@
 using System;
-using ixsaLia.Windows.Shell;
-using arm7update;
-using ResourceAccess;
-using TFTPC;
-using System.Timers;
 using System.Windows.Forms;
-using System.Net.Sockets;
-using System.Threading;
 
 namespace hm_sec_cen_search_tool
 {
