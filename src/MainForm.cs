@@ -311,8 +311,8 @@ namespace hm_sec_cen_search_tool
 				bool transferred = true;
 				this.statusProgress.Value = 0;
 
-				Transfer.Options ScanOpt = new Transfer.Options();
-				ScanOpt.Host = IP;
+				Transfer.Options TransferOptions = new Transfer.Options();
+				TransferOptions.Host = IP;
 				
 				foreach (var file in this.configData)
 				{
@@ -336,11 +336,11 @@ namespace hm_sec_cen_search_tool
 							});
 						}
 
-						ScanOpt.LocalFilename = file.filename;
+						TransferOptions.LocalFilename = file.filename;
 
-                        ScanOpt.RemoteFilename = fileName;
+                        TransferOptions.RemoteFilename = fileName;
 
-						if (!TFTPC.Put(ScanOpt))
+						if (!TFTPC.Put(TransferOptions))
 						{
 							this.BeginInvoke((MethodInvoker)delegate () {
 								this.StatusLabel.Text = string.Format(hm_sec_cen_search_tool.Properties.UIStrings.StatusCannotConnect, IP);
@@ -723,11 +723,11 @@ namespace hm_sec_cen_search_tool
 				// This decodes all 512 bytes, not just iRx. The tail after a reply is zero only
 				// because the buffer is cleared after every accepted reply. Non-ASCII bytes decode
 				// as '?'.
-				string tmpString = ByteArrayToString(this.rxBuffer);
+				string reply = ByteArrayToString(this.rxBuffer);
 
 				for (int i = 0; i < this.rxBuffer.Length; i++) { this.rxBuffer[i] = 0; }
 
-				foreach (string line in tmpString.Split('\n'))
+				foreach (string line in reply.Split('\n'))
 				{
 					line.Trim();
 					if (line.StartsWith("Serial:"))
@@ -892,17 +892,17 @@ namespace hm_sec_cen_search_tool
 		}
 		
 		//------------------------------------------------------------------------------
-		private void TransferThread(Object ScanOptions)
+		private void TransferThread(Object TransferOptions)
 		{
-			if (((Transfer.Options)ScanOptions).Action == Transfer.Type.GET)
+			if (((Transfer.Options)TransferOptions).Action == Transfer.Type.GET)
 			{
 				// Download file
-				TFTPC.Get(ScanOptions);
+				TFTPC.Get(TransferOptions);
 			}
 			else
 			{
 				// Upload file
-				TFTPC.Put(ScanOptions);
+				TFTPC.Put(TransferOptions);
 			}
 		}
 		
